@@ -158,7 +158,7 @@ public class JobTests
         Assert.Equal(1, round.Played("ChaseCall"));
 
         round.RunUntil(() => round.Rig.IsSwinging, 4f);
-        Assert.True(Vector3.Distance(round.One.transform.position, round.Enemy.position) < 1.9f);
+        Assert.InRange(Vector3.Distance(round.One.transform.position, round.Enemy.position), 0.85f, 1.9f);
         round.Run(1f);
         Assert.Equal(10f, round.Agent.speed);
 
