@@ -9,13 +9,9 @@ using GameNetcodeStuff;
 using LethalLib.Modules;
 using TungTungTungSahur;
 using TungTungTungSahur.Enemy;
+using TungTungTungSahur.Example;
 using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.Audio;
-
-const float FrameSeconds = 0.02f;
-// The enemy's trigger capsule (0.45) plus a player's (0.4).
-const float TouchDistance = 0.85f;
 
 // 1. BepInEx loads the plug-in: a GameObject with the plug-in added, in the game's folder.
 try
@@ -43,103 +39,56 @@ gameEnemy.creatureSFX = gameEnemyPrefab.AddComponent<AudioSource>();
 gameEnemy.creatureSFX.outputAudioMixerGroup = new AudioMixerGroup { name = "EnemySFX" };
 ScriptableObject.CreateInstance<EnemyType>().enemyPrefab = gameEnemyPrefab;
 
-PlayerControllerB playerOne = CreatePlayer("Player one", new Vector3(0f, 0f, -40f));
-PlayerControllerB playerTwo = CreatePlayer("Player two", new Vector3(-40f, 0f, 0f));
+PlayerControllerB playerOne = Host.CreatePlayer("Player one", new Vector3(0f, 0f, -40f));
+PlayerControllerB playerTwo = Host.CreatePlayer("Player two", new Vector3(-40f, 0f, 0f));
 PlayerControllerB[] players = [playerOne, playerTwo];
-new GameObject("StartOfRound").AddComponent<StartOfRound>().allPlayerScripts = players;
 
 GameObject enemy = enemyType.enemyPrefab;
 var ai = enemy.GetComponent<TungSahurAI>();
 var rig = enemy.GetComponent<TungSahurRig>();
-var agent = enemy.GetComponent<NavMeshAgent>();
-EnemyAICollisionDetect detector = enemy.GetComponentsInChildren<EnemyAICollisionDetect>().Single();
-ai.Start();
+// 3. The host runs the frames as the engine does, and each frame's events are reported.
+var host = new Host(ai, players);
 
-int frame = 0;
 int footsteps = 0;
 string state = ai.currentBehaviourState.name;
 bool swinging = false;
 int enemyHealth = ai.enemyHP;
 var heard = new Dictionary<AudioSource, int> { [ai.creatureSFX] = 0, [ai.creatureVoice] = 0 };
 Dictionary<PlayerControllerB, int> playerHealth = players.ToDictionary(player => player, player => player.health);
+host.AfterFrame = Report;
 Print($"{enemyType.enemyName} spawns in state {state}; its sounds go to '{ai.creatureSFX.outputAudioMixerGroup?.name}' " +
       $"and '{ai.creatureVoice.outputAudioMixerGroup?.name}'");
 
 // 4. The scripted round.
-Run(6f);
+host.Run(6f);
 playerOne.transform.position = enemy.transform.position + enemy.transform.forward * 10f;
 Print("Player one walks into its view, 10 ahead");
-RunUntil(() => playerOne.isPlayerDead, 40f);
-Run(1f);
+host.RunUntil(() => playerOne.isPlayerDead, 40f);
+host.Run(1f);
 
 playerTwo.transform.position = enemy.transform.position - enemy.transform.forward * 8f;
 ai.stunNormalizedTimer = 1f;
 ai.stunnedByPlayer = playerTwo;
 Print("Player two stuns it from 8 behind");
 Vector3 stunnedAt = enemy.transform.position;
-Run(1f);
+host.Run(1f);
 Print($"1 s into the stun it has moved {Vector3.Distance(stunnedAt, enemy.transform.position):F2}");
-RunUntil(() => ai.stunNormalizedTimer <= 0f, 10f);
+host.RunUntil(() => ai.stunNormalizedTimer <= 0f, 10f);
 playerTwo.transform.position = enemy.transform.position - enemy.transform.forward * 200f;
 Print("Player two steps out of its sight");
-RunUntil(() => state == "Roaming", 70f);
+host.RunUntil(() => state == "Roaming", 70f);
 
 playerTwo.transform.position = enemy.transform.position + enemy.transform.forward * 1.5f;
 while (!ai.isEnemyDead && !playerTwo.isPlayerDead)
 {
     Print("Player two hits it with a shovel");
     ai.HitEnemy(1, playerTwo, playHitSFX: true);
-    Run(0.25f);
+    host.Run(0.25f);
 }
 
-Run(1f);
-Vector3 modelUp = rig.modelRoot!.localRotation * Vector3.up;
-Print($"Its body lies tilted {Math.Atan2(modelUp.z, modelUp.y) * 180.0 / Math.PI:F0} degrees");
+host.Run(1f);
+Print($"Its body lies tilted {Host.Pitch(rig.modelRoot!):F0} degrees");
 return 0;
-
-PlayerControllerB CreatePlayer(string name, Vector3 position)
-{
-    var playerObject = new GameObject(name);
-    playerObject.transform.position = position;
-    playerObject.AddComponent<CapsuleCollider>().radius = 0.4f;
-    var player = playerObject.AddComponent<PlayerControllerB>();
-    player.isPlayerControlled = true;
-    var cameraObject = new GameObject("Camera");
-    cameraObject.transform.SetParent(playerObject.transform, false);
-    cameraObject.transform.localPosition = new Vector3(0f, 1.7f, 0f);
-    player.gameplayCamera = cameraObject.AddComponent<Camera>();
-    return player;
-}
-
-// 3. One frame as the engine runs it: time, the enemy's Update, its agent, then its trigger.
-void Frame()
-{
-    frame++;
-    Time.deltaTime = FrameSeconds;
-    Time.time = frame * FrameSeconds;
-    ai.Update();
-    agent.Step(FrameSeconds);
-    foreach (PlayerControllerB player in players)
-    {
-        if (!player.isPlayerDead && Vector3.Distance(player.transform.position, enemy.transform.position) < TouchDistance)
-        {
-            detector.OnTriggerStay(player.GetComponent<CapsuleCollider>());
-        }
-    }
-
-    StartOfRound.Instance.allPlayersDead = players.All(player => player.isPlayerDead);
-    Report();
-}
-
-void Run(float seconds) => RunUntil(() => false, seconds);
-
-void RunUntil(Func<bool> done, float seconds)
-{
-    for (float end = Time.time + seconds; !done() && Time.time < end;)
-    {
-        Frame();
-    }
-}
 
 void Report()
 {

@@ -6,6 +6,7 @@ using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Audio;
+using TungTungTungSahur.Example;
 using Xunit;
 using LevelTypes = LethalLib.Modules.Levels.LevelTypes;
 
@@ -199,7 +200,7 @@ public class JobTests
         Assert.True(round.AI.isEnemyDead);
         Assert.Equal(1, round.Played("Death"));
         Assert.Contains(round.AI, Resources.FindObjectsOfTypeAll<TungSahurAI>());
-        Assert.Equal(-90f, Round.Pitch(round.Rig.modelRoot!), 1f);
+        Assert.Equal(-90f, Host.Pitch(round.Rig.modelRoot!), 1f);
     }
 
     [Fact]
@@ -213,8 +214,8 @@ public class JobTests
         round.Run(1f);
 
         Assert.Equal(stunnedAt, round.Enemy.position);
-        Assert.Equal(-40f, Round.Pitch(round.Rig.batArmPivot!), 1f);
-        Assert.Equal(-20f, Round.Pitch(round.Rig.leftArmPivot!), 1f);
+        Assert.Equal(-40f, Host.Pitch(round.Rig.batArmPivot!), 1f);
+        Assert.Equal(-20f, Host.Pitch(round.Rig.leftArmPivot!), 1f);
         Assert.Equal("Chasing", round.State);
         Assert.Same(round.Two, round.AI.targetPlayer);
     }
@@ -225,17 +226,17 @@ public class JobTests
         var round = new Round();
         round.Run(2f);
         Assert.InRange(round.Played("Footstep"), 3, 8);
-        Assert.NotEqual(0f, Round.Pitch(round.Rig.leftLegPivot!), 1f);
+        Assert.NotEqual(0f, Host.Pitch(round.Rig.leftLegPivot!), 1f);
 
         round.Call();
         round.Run(0.3f);
-        Assert.True(Round.Pitch(round.Rig.batArmPivot!) < -150f, "the bat is not raised for the call");
+        Assert.True(Host.Pitch(round.Rig.batArmPivot!) < -150f, "the bat is not raised for the call");
         round.RunUntil(() => round.Played("Knock") == 1, 1f);
         round.Run(0.04f);
-        Assert.True(Round.Pitch(round.Rig.batArmPivot!) > -60f, "the knock did not slam the bat down");
+        Assert.True(Host.Pitch(round.Rig.batArmPivot!) > -60f, "the knock did not slam the bat down");
 
         round.AI.HitEnemy(1);
         round.Run(0.02f);
-        Assert.InRange(Round.Pitch(round.Rig.modelRoot!), -15f, -12f);
+        Assert.InRange(Host.Pitch(round.Rig.modelRoot!), -15f, -12f);
     }
 }

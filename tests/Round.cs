@@ -4,6 +4,7 @@ using System.Linq;
 using GameNetcodeStuff;
 using LethalLib.Modules;
 using TungTungTungSahur.Enemy;
+using TungTungTungSahur.Example;
 using UnityEngine;
 using UnityEngine.AI;
 using Xunit;
@@ -15,21 +16,18 @@ namespace TungTungTungSahur.Tests;
 
 /// <summary>
 /// Loads the plug-in as BepInEx does, over a settings file the test writes, then spawns the
-/// registered enemy beside two far-off players and plays frames as the example host does.
+/// registered enemy beside two far-off players and plays frames through the example's host.
 /// </summary>
 internal sealed class Round
 {
-    private const float FrameSeconds = 0.02f;
-
     public static string SoundsFolder => Path.Combine(Path.GetDirectoryName(typeof(Plugin).Assembly.Location)!, "Sounds");
 
     public readonly TungSahurAI AI;
     public readonly TungSahurRig Rig;
     public readonly NavMeshAgent Agent;
-    public readonly PlayerControllerB One = CreatePlayer("One", new Vector3(0f, 0f, -40f));
-    public readonly PlayerControllerB Two = CreatePlayer("Two", new Vector3(-40f, 0f, 0f));
-    private readonly EnemyAICollisionDetect detector;
-    private int frame;
+    public readonly PlayerControllerB One = Host.CreatePlayer("One", new Vector3(0f, 0f, -40f));
+    public readonly PlayerControllerB Two = Host.CreatePlayer("Two", new Vector3(-40f, 0f, 0f));
+    private readonly Host host;
 
     public Round(params string[] settings)
     {
@@ -37,10 +35,7 @@ internal sealed class Round
         AI = enemy.GetComponent<TungSahurAI>();
         Rig = enemy.GetComponent<TungSahurRig>();
         Agent = enemy.GetComponent<NavMeshAgent>();
-        detector = enemy.GetComponentsInChildren<EnemyAICollisionDetect>().Single();
-        new GameObject("StartOfRound").AddComponent<StartOfRound>().allPlayerScripts = [One, Two];
-        Time.time = 0f;
-        AI.Start();
+        host = new Host(AI, One, Two);
     }
 
     public Transform Enemy => AI.transform;
@@ -105,13 +100,6 @@ internal sealed class Round
         return output.ToString();
     }
 
-    /// <summary>The X tilt in degrees of a transform's local rotation, read from where its up points.</summary>
-    public static float Pitch(Transform transform)
-    {
-        Vector3 up = transform.localRotation * Vector3.up;
-        return MathF.Atan2(up.z, up.y) * Mathf.Rad2Deg;
-    }
-
     public int Played(string clipName) =>
         AI.creatureSFX.playedClips.Concat(AI.creatureVoice.playedClips).Count(clip => clip.name == clipName);
 
@@ -134,40 +122,7 @@ internal sealed class Round
         RunUntil(() => State == "Chasing", 1f);
     }
 
-    public void Run(float seconds) => RunUntil(() => false, seconds);
+    public void Run(float seconds) => host.Run(seconds);
 
-    /// <summary>Frames as the engine runs them: time, the enemy's Update, its agent, then its trigger.</summary>
-    public void RunUntil(Func<bool> done, float seconds)
-    {
-        for (float end = Time.time + seconds - FrameSeconds / 2; !done() && Time.time < end;)
-        {
-            Time.deltaTime = FrameSeconds;
-            Time.time = ++frame * FrameSeconds;
-            AI.Update();
-            Agent.Step(FrameSeconds);
-            foreach (PlayerControllerB player in new[] { One, Two })
-            {
-                if (!player.isPlayerDead && Vector3.Distance(player.transform.position, Enemy.position) < 0.85f)
-                {
-                    detector.OnTriggerStay(player.GetComponent<CapsuleCollider>());
-                }
-            }
-
-            StartOfRound.Instance.allPlayersDead = One.isPlayerDead && Two.isPlayerDead;
-        }
-    }
-
-    private static PlayerControllerB CreatePlayer(string name, Vector3 position)
-    {
-        var playerObject = new GameObject(name);
-        playerObject.transform.position = position;
-        playerObject.AddComponent<CapsuleCollider>();
-        var player = playerObject.AddComponent<PlayerControllerB>();
-        player.isPlayerControlled = true;
-        var cameraObject = new GameObject("Camera");
-        cameraObject.transform.SetParent(playerObject.transform, false);
-        cameraObject.transform.localPosition = new Vector3(0f, 1.7f, 0f);
-        player.gameplayCamera = cameraObject.AddComponent<Camera>();
-        return player;
-    }
+    public void RunUntil(Func<bool> done, float seconds) => host.RunUntil(done, seconds);
 }

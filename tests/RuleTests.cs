@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using LethalLib.Modules;
+using TungTungTungSahur.Example;
 using Xunit;
 using LevelTypes = LethalLib.Modules.Levels.LevelTypes;
 
@@ -135,7 +136,7 @@ public class RuleTests
         Assert.Equal(-1, round.AI.enemyHP);
         Assert.False(round.AI.isEnemyDead);
         Assert.Equal("Roaming", round.State);
-        Assert.InRange(Round.Pitch(round.Rig.modelRoot!), -15f, -12f);
+        Assert.InRange(Host.Pitch(round.Rig.modelRoot!), -15f, -12f);
     }
 
     [Fact]
