@@ -94,7 +94,7 @@ void Report()
 {
     foreach (var (source, label) in new[] { (ai.creatureSFX, "body"), (ai.creatureVoice, "voice") })
     {
-        foreach (AudioClip clip in source.playedClips.Skip(heard[source]).ToList())
+        foreach (AudioClip clip in source.playedClips.Skip(heard[source]))
         {
             if (clip.name == "Footstep")
             {

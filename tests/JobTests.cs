@@ -37,7 +37,7 @@ public class JobTests
         Enemies.SpawnableEnemy registration = Enemies.spawnableEnemies.Single();
 
         Assert.Equal((7, 5, 3.5f), (registration.rarity, registration.enemy.MaxCount, registration.enemy.PowerLevel));
-        Assert.Equal((9, 2f), (round.AI.enemyHP, round.Agent.speed));
+        Assert.Equal((9, 2f), (round.AI.enemyHP, round.AI.agent.speed));
         string file = File.ReadAllText("BepInEx/config/TungTungTungSahur.cfg");
         Assert.Contains("[Spawning]", file);
         Assert.Contains("SpawnWeight = 7", file);
@@ -161,7 +161,7 @@ public class JobTests
         round.RunUntil(() => round.Rig.IsSwinging, 4f);
         Assert.InRange(Vector3.Distance(round.One.transform.position, round.Enemy.position), 0.85f, 1.9f);
         round.Run(1f);
-        Assert.Equal(10f, round.Agent.speed);
+        Assert.Equal(10f, round.AI.agent.speed);
 
         round.One.transform.position = round.Enemy.position - round.Enemy.forward * 100f;
         round.Run(1.8f);

@@ -6,7 +6,6 @@ using LethalLib.Modules;
 using TungTungTungSahur.Enemy;
 using TungTungTungSahur.Example;
 using UnityEngine;
-using UnityEngine.AI;
 using Xunit;
 
 // Time, the registration list and StartOfRound.Instance are shared by every test.
@@ -24,7 +23,6 @@ internal sealed class Round
 
     public readonly TungSahurAI AI;
     public readonly TungSahurRig Rig;
-    public readonly NavMeshAgent Agent;
     public readonly PlayerControllerB One = Host.CreatePlayer("One", new Vector3(0f, 0f, -40f));
     public readonly PlayerControllerB Two = Host.CreatePlayer("Two", new Vector3(-40f, 0f, 0f));
     private readonly Host host;
@@ -34,7 +32,6 @@ internal sealed class Round
         GameObject enemy = Load(settings).enemy.enemyPrefab;
         AI = enemy.GetComponent<TungSahurAI>();
         Rig = enemy.GetComponent<TungSahurRig>();
-        Agent = enemy.GetComponent<NavMeshAgent>();
         host = new Host(AI, One, Two);
     }
 
