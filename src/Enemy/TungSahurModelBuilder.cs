@@ -117,8 +117,6 @@ internal sealed class TungSahurModelBuilder
             (310f, 1.05f, 0.12f)
         ];
 
-        var grooveRadius = BodyRadius;
-        var grooveCenterY = BodyBottomHeight + barkHeight * 0.5f;
         foreach (var groove in grooves)
         {
             // Yaw 0 points along +Z, the face side. The grooves run from 50° to 310°, which leaves
@@ -127,9 +125,9 @@ internal sealed class TungSahurModelBuilder
             // heightFactor is its length in units, at most 1.45 of the 1.6 bark.
             var yawRadians = groove.yawDegrees * Mathf.Deg2Rad;
             var position = new Vector3(
-                Mathf.Sin(yawRadians) * grooveRadius,
-                grooveCenterY + groove.heightOffset,
-                Mathf.Cos(yawRadians) * grooveRadius);
+                Mathf.Sin(yawRadians) * BodyRadius,
+                barkCenterY + groove.heightOffset,
+                Mathf.Cos(yawRadians) * BodyRadius);
             CreatePart("BarkGroove", modelRoot, cubeMesh, grainMaterial, position,
                 new Vector3(0.045f, groove.heightFactor, 0.03f), new Vector3(0f, groove.yawDegrees, 0f));
         }
