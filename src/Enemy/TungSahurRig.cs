@@ -19,6 +19,7 @@ public sealed class TungSahurRig : MonoBehaviour
     private const float KnockImpactAngle = -15f;
     private const float WalkCycleRadiansPerMeter = 2.6f;
     private const float PoseBlendSharpness = 12f; // Exponential smoothing rate, per second
+    private const float ChaseLeanDegrees = 12f;
 
     public Transform? modelRoot;
     public Transform? leftLegPivot;
@@ -116,7 +117,7 @@ public sealed class TungSahurRig : MonoBehaviour
 
     private void AnimateBody(TungSahurPose pose, float strideStrength, float blendFactor)
     {
-        var targetLeanAngle = pose == TungSahurPose.Chasing ? PoseBlendSharpness : 0f;
+        var targetLeanAngle = pose == TungSahurPose.Chasing ? ChaseLeanDegrees : 0f;
         blendedLeanAngle = Mathf.Lerp(blendedLeanAngle, targetLeanAngle, blendFactor);
 
         // A flinch tips the top back 15° and returns linearly to upright over 0.3 s.
