@@ -106,7 +106,7 @@ internal sealed class TungSahurModelBuilder
             new Vector3(BodyRadius * 0.8f, 0.012f, BodyRadius * 0.8f));
 
         // Seven bark grooves of uneven height running along the log.
-        (float yawDegrees, float heightFactor, float heightOffset)[] grooves =
+        (float yawDegrees, float length, float heightOffset)[] grooves =
         [
             (50f, 1.25f, 0.05f),
             (95f, 1.45f, -0.02f),
@@ -122,14 +122,14 @@ internal sealed class TungSahurModelBuilder
             // Yaw 0 points along +Z, the face side. The grooves run from 50° to 310°, which leaves
             // the 100° arc around the face bare. Each groove is centred on the bark surface and
             // turned by its own yaw, so its 0.03 depth points outward and stands 0.015 proud. Its
-            // heightFactor is its length in units, at most 1.45 of the 1.6 bark.
+            // length is in units, at most 1.45 of the 1.6 bark.
             var yawRadians = groove.yawDegrees * Mathf.Deg2Rad;
             var position = new Vector3(
                 Mathf.Sin(yawRadians) * BodyRadius,
                 barkCenterY + groove.heightOffset,
                 Mathf.Cos(yawRadians) * BodyRadius);
             CreatePart("BarkGroove", modelRoot, cubeMesh, grainMaterial, position,
-                new Vector3(0.045f, groove.heightFactor, 0.03f), new Vector3(0f, groove.yawDegrees, 0f));
+                new Vector3(0.045f, groove.length, 0.03f), new Vector3(0f, groove.yawDegrees, 0f));
         }
     }
 
