@@ -135,9 +135,9 @@ public sealed class TungSahurRig : MonoBehaviour
         }
 
         // The whole log bobs up on every step.
-        var bootBounceY = Mathf.Abs(Mathf.Sin(walkCyclePhase)) * 0.06f * strideStrength;
+        var bodyBounceY = Mathf.Abs(Mathf.Sin(walkCyclePhase)) * 0.06f * strideStrength;
 
-        modelRoot!.localPosition = new Vector3(0f, bootBounceY, 0f);
+        modelRoot!.localPosition = new Vector3(0f, bodyBounceY, 0f);
         modelRoot.localRotation = Quaternion.Euler(blendedLeanAngle + knockedBackDegrees, 0f, shiftDegrees);
     }
 
